@@ -1,0 +1,8 @@
+namespace SoldaNia.ViewModel
+{
+    enum URFlexlogicEE_CompareAction
+    {
+        CompareByLines,
+        CompareVOs
+    }
+}
