@@ -204,6 +204,7 @@ namespace SoldaNia
                 //save the device
                 if (vm.URDevice1.SaveSettingsToXMLFile(this.TargetXML, ref returnMsg, true) == false)
                 {
+                    ReturnMsg = returnMsg;
                     return;
                 }
 

@@ -391,6 +391,15 @@ namespace SoldaNia.Model
         public SCL_Node CopyNode()
         {
             SCL_Node node = new SCL_Node();
+            node.Tag = this.Tag;
+            node.NodeType = this.NodeType;
+
+            foreach (SCL_Attribute attri in this.AttributeList)
+                node.AttributeList.Add(new SCL_Attribute(attri.Name, attri.Value, attri.IsRequired, attri.IsReadonly));
+
+            foreach (SCL_Node child in this.ChildNodeList)
+                node.ChildNodeList.Add(child.CopyNode());
+
             return node;
         }
 
