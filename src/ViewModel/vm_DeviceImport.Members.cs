@@ -309,14 +309,14 @@ namespace SoldaNia.ViewModel
         static void CompareScreens(URSection targetScreen, URSection sourceScreen, bool isSelectDifferentSettings, ref uint numberOfDiffs, ref uint numberOfMismatches)
         {
             Dictionary<string, int> occurrences = new Dictionary<string, int>();
+            ILookup<string, URSetting> sourceSettings = (sourceScreen == null ? new URSection() : sourceScreen).Settings.ToLookup(s => s.SettingName);
             foreach (URSetting target in targetScreen.Settings)
             {
                 int k;
                 occurrences.TryGetValue(target.SettingName, out k);
                 occurrences[target.SettingName] = k + 1;
 
-                URSetting source = sourceScreen == null ? null
-                    : sourceScreen.Settings.Where(s => s.SettingName == target.SettingName).ElementAtOrDefault(k);
+                URSetting source = sourceSettings[target.SettingName].ElementAtOrDefault(k);
                 if (source == null)
                 {
                     numberOfMismatches++;
@@ -774,9 +774,10 @@ namespace SoldaNia.ViewModel
         {
             if (!IsFlexEEPair) return;
 
-            SetFlexEERows(Device1SelectedScreen.Settings.ToList(), Device2SelectedScreen.Settings.ToList());
             ResetCompare(Device1SelectedScreen.Settings.Concat(Device2SelectedScreen.Settings));
             CompareRows(GetEntryRange(Device1SelectedScreen, EntryLeftFrom, EntryLeftTo), GetEntryRange(Device2SelectedScreen, EntryRightFrom, EntryRightTo));
+            Device1SelectedScreen.SettingsFlexEE = new ObservableCollection<URSetting>(Device1SelectedScreen.Settings);
+            Device2SelectedScreen.SettingsFlexEE = new ObservableCollection<URSetting>(Device2SelectedScreen.Settings);
             FlexlogicEquationEditorEntryRangeChanged?.Invoke(this, EventArgs.Empty);
         }
 
