@@ -431,10 +431,18 @@ namespace SoldaNia.ViewModel
             if (numberOfReadonly > 0)
                 errorMsg = string.Format("{0} read-only settings were not imported.", numberOfReadonly);
 
+            UpdateAfterImport();
+            return numberOfSettingsCopied;
+        }
+
+        /// <summary>
+        /// Brings the import marks, the validation marks and the comparison up to date
+        /// </summary>
+        void UpdateAfterImport()
+        {
             URDevice1.UpdateImportStatus();
             URDevice1.UpdateValidationStatus();
             CompareDevices(false);
-            return numberOfSettingsCopied;
         }
 
         public void ImportAllSettings(ref uint numberOfSettingsCopied)
@@ -466,9 +474,7 @@ namespace SoldaNia.ViewModel
 
         void UpdateAfterUndo()
         {
-            URDevice1.UpdateImportStatus();
-            URDevice1.UpdateValidationStatus();
-            CompareDevices(false);
+            UpdateAfterImport();
             ValidateWhenUndoImport();
         }
 
@@ -827,9 +833,7 @@ namespace SoldaNia.ViewModel
                     setting.ImportValue(entries[i].Value, entries[i].FlexValue, entries[i].From);
             }
 
-            URDevice1.UpdateImportStatus();
-            URDevice1.UpdateValidationStatus();
-            CompareDevices(false);
+            UpdateAfterImport();
         }
 
         List<(string Value, uint FlexValue, URSetting From)> FlexEE_GetEntries()
@@ -903,8 +907,8 @@ namespace SoldaNia.ViewModel
             List<URSetting> selected = GetEntriesInOrder(Device1SelectedScreen, Device1SelectedItemsList);
             if (!IsFlexlogicEquitionEditor || selected.Count == 0) return;
 
-            List<(string Value, uint FlexValue, URSetting From)> entries = Device1SelectedScreen.Settings.Where(s => !selected.Contains(s))
-                .Select(s => (s.Value, s.FlexValue, s.ImportedFromSetting)).ToList();
+            List<(string Value, uint FlexValue, URSetting From)> entries = FlexEE_GetEntries()
+                .Where((entry, i) => !selected.Contains(Device1SelectedScreen.Settings[i])).ToList();
             while (entries.Count < Device1SelectedScreen.Settings.Count)
                 entries.Add(("END", URConst.FLEXLOGIC_END_OF_LIST, (URSetting)null));
             FlexEE_ApplyEntries(entries);
