@@ -1016,7 +1016,11 @@ namespace SoldaNia
                     string saveFilePath = Path.Combine(Path.GetDirectoryName(vm.URDevice1.DeviceXMLFilePath), saveFileName);
                     string returnMsg = "";
 
-                    vm.URDevice1.SaveSettingsToXMLFile(saveFilePath, ref returnMsg, false);
+                    if (vm.URDevice1.SaveSettingsToXMLFile(saveFilePath, ref returnMsg, false) == false)
+                    {
+                        System.Windows.MessageBox.Show(returnMsg);
+                        return;
+                    }
                     vm.URDevice1.DeviceXMLFilePath = saveFilePath;
                     vm.CopyPublisherIEDsIfNeeded();
                 }

@@ -81,6 +81,12 @@ namespace SoldaNia.Tests
             vm.ImportSettings_CurrentScreen(ref copied, ref errorMsg);
             Assert.Equal(1u, copied);
             Assert.Equal("3.00", vm.Device1SelectedScreen.Settings[0].Value);
+
+            // the two screens stay paired after the import
+            Assert.Equal(0u, vm.NumberOfDiffs);
+            Assert.Same(vm.Device2SelectedScreen.Settings[0], vm.Device1SelectedScreen.Settings[0].ComparedSetting);
+            vm.ImportSettings_CurrentScreen(ref copied, ref errorMsg);
+            Assert.Equal(0u, copied);
         }
 
         [Fact]

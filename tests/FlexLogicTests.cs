@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using SoldaNia.Model;
 using SoldaNia.ViewModel;
@@ -100,6 +101,11 @@ namespace SoldaNia.Tests
             Assert.Equal(new[] { 1, 2, 3 }, vm.VOInfoListRemote.Select(vo => vo.VONumber));
             Assert.Equal("Virt Op 2 (VO2)", vm.VOInfoListTarget[1].VOName);
             Assert.Equal(2, vm.VOInfoListTarget[1].NumberOfEntries);
+            // sorting moves the whole records
+            Assert.All(vm.VOInfoListRemote, vo => Assert.Equal(1, vo.EntryBackground));
+            ObservableCollection<URVOInfo> voList = new ObservableCollection<URVOInfo> { new URVOInfo { VONumber = 3, IsVORemoved = true }, new URVOInfo { VONumber = 1 } };
+            URVOInfo.SortVOInfoList(voList);
+            Assert.Equal(new[] { false, true }, voList.Select(vo => vo.IsVORemoved));
         }
 
         [Fact]

@@ -68,6 +68,15 @@ namespace SoldaNia.Tests
             Assert.Equal(3, vm.SCLFile.LNodeTypeList.Count);
             Assert.Single(vm.SCLFile.DATypeList);
             Assert.Equal(2, vm.SCLFile.EnumTypeList.Count);
+
+            // a second file replaces the first; without DataTypeTemplates its logical nodes have no type
+            string path = Path.Combine(TestFiles.CopyData(), "NoTemplates.icd");
+            File.WriteAllText(path, "<SCL><IED><AccessPoint><Server><LDevice inst=\"Ctrl\"><LN lnClass=\"CSWI\" inst=\"1\" lnType=\"CSWI_Type\"/></LDevice></Server></AccessPoint></IED></SCL>");
+            string errorMsg = string.Empty;
+            Assert.True(vm.LoadSCLFile(path, ref errorMsg), errorMsg);
+            Assert.Equal("Ctrl", ((SCL_LDevice)Assert.Single(vm.LogicalDeviceList)).Inst);
+            Assert.Null(((SCL_LNode)vm.LogicalDeviceList[0].ChildNodeList[0]).DataType);
+            Assert.Empty(vm.SCLFile.LNodeTypeList.Concat(vm.SCLFile.DOTypeList).Concat(vm.SCLFile.DATypeList).Concat(vm.SCLFile.EnumTypeList));
         }
 
         [Fact]
@@ -92,6 +101,8 @@ namespace SoldaNia.Tests
         public void EditDataModel_ShowsTheDOListThenTheDAListOfADOAndOfAStructDA()
         {
             vm_EditDataModel vm = LoadDataModel();
+            // the devices of the first IED only
+            Assert.Equal(new[] { "Master", "Prot" }, vm.LogicalDeviceList.Cast<SCL_LDevice>().Select(ld => ld.Inst));
             SCL_Node ptoc = vm.LogicalDeviceList[1].ChildNodeList[2];
 
             vm.SelectedTreeNode = ptoc;
@@ -178,6 +189,17 @@ namespace SoldaNia.Tests
 
             copy.SetAttributeValue("prefix", "Gnd");
             Assert.Equal("Ph", ptoc.GetAttributeValue("prefix"));
+            Assert.Same(ptoc.DataType, copy.DataType);
+
+            // text, a deselected node and a read-only one
+            SCL_Node blk = ptoc.DataType.ChildNodeList[1];
+            blk.Text = "blocked";
+            blk.IsSelected = false;
+            SCL_Node blkCopy = blk.CopyNode();
+            Assert.Equal("blocked", blkCopy.Text);
+            Assert.False(blkCopy.IsSelected);
+            blk.IsReadonly = true;
+            Assert.True(blk.CopyNode().IsReadonly);
         }
     }
 }

@@ -83,7 +83,7 @@ namespace SoldaNia.Model
         public const string CDC_CMV = "CMV";
         public const string CDC_WYE = "WYE";
         public const string CDC_VSS = "VSS";
-        public const string CDC_DPC = "ENC";
+        public const string CDC_DPC = "DPC";
         public const string CDC_DEL = "DEL";
         public const string CDC_SEQ = "SEQ";
         public const string CDC_HWYE = "HWYE";

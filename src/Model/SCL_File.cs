@@ -130,6 +130,11 @@ namespace SoldaNia.Model
 
             this.SCLFilePath = sclFilePath;
             this.SCLFile.ClearAll();
+            this.LogicalDeviceList.Clear();
+            this.LNodeTypeList.Clear();
+            this.DOTypeList.Clear();
+            this.DATypeList.Clear();
+            this.EnumTypeList.Clear();
 
 
             XmlNode nodeSCL = myDocument.DocumentElement;
@@ -150,7 +155,9 @@ namespace SoldaNia.Model
             }
 
 
-            LinkLnNodeType(nodeDataTypeTemplates);
+            // without DataTypeTemplates the logical nodes have no type
+            if (nodeDataTypeTemplates != null)
+                LinkLnNodeType(nodeDataTypeTemplates);
 
             return true;
 

@@ -393,6 +393,11 @@ namespace SoldaNia.Model
             SCL_Node node = new SCL_Node();
             node.Tag = this.Tag;
             node.NodeType = this.NodeType;
+            node._text = this._text;
+            node._dataType = this._dataType;
+            node._isRequired = this._isRequired;
+            node._isReadonly = this._isReadonly;
+            node._isSelected = this._isSelected;
 
             foreach (SCL_Attribute attri in this.AttributeList)
                 node.AttributeList.Add(new SCL_Attribute(attri.Name, attri.Value, attri.IsRequired, attri.IsReadonly));

@@ -90,6 +90,7 @@ namespace SoldaNia.Model
 
             this.SCLFilePath = sclFilePath;
             this.SCLFile.ClearAll();
+            this.LogicalDeviceList.Clear();
 
             // SCL Document
             XmlNode nodeSCL = myDocument.DocumentElement;
@@ -114,13 +115,15 @@ namespace SoldaNia.Model
             }
 
 
-            // Data Type
-            this.LoadDataTypeForLogicalDevice(nodeDataTypeTemplates);
+            // Data Type (none without DataTypeTemplates)
+            if (nodeDataTypeTemplates != null)
+                this.LoadDataTypeForLogicalDevice(nodeDataTypeTemplates);
 
             // Full
             SCL_Node nodeDataTypeTemplatesNode = new SCL_Node();
             nodeDataTypeTemplatesNode.NodeType = SCL_NodeType.DataTypeTemplates;
-            this.LoadDataTypeTemplatesNode(nodeDataTypeTemplatesNode, nodeDataTypeTemplates, ref errorMsg);
+            if (nodeDataTypeTemplates != null)
+                this.LoadDataTypeTemplatesNode(nodeDataTypeTemplatesNode, nodeDataTypeTemplates, ref errorMsg);
 
 
             this._dataTypeTemplate = nodeDataTypeTemplatesNode;
@@ -143,9 +146,11 @@ namespace SoldaNia.Model
                 {
                     // find first ied node
                     if (childNode.Name == "IED")
-                        return theNode;
+                        return childNode;
 
-                    GetTargetIEDNode(childNode);
+                    XmlNode nodeIED = GetTargetIEDNode(childNode);
+                    if (nodeIED != null)
+                        return nodeIED;
 
                 }
             }

@@ -113,10 +113,11 @@ namespace SoldaNia.Model
                 return;
 
             toVO.VONumber = fromVO.VONumber;
-            toVO.EntryBackground = fromVO.VONumber;
+            toVO.EntryBackground = fromVO.EntryBackground;
             toVO.NumberOfEntries = fromVO.NumberOfEntries;
             toVO.IsSelected = fromVO.IsSelected;
             toVO.VOName = fromVO.VOName;
+            toVO.IsVORemoved = fromVO.IsVORemoved;
         }
 
         /// <summary>

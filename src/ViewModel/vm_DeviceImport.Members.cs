@@ -260,6 +260,7 @@ namespace SoldaNia.ViewModel
                 return false;
 
             URDevice1 = device;
+            _pairedScreens = null;
             ErrorList.Clear();
             IsValidationOK = false;
             return true;
@@ -272,6 +273,7 @@ namespace SoldaNia.ViewModel
                 return false;
 
             URDevice2 = device;
+            _pairedScreens = null;
             return true;
         }
 
@@ -343,6 +345,15 @@ namespace SoldaNia.ViewModel
             uint numberOfDiffs = 0, numberOfMismatches = 0;
             foreach (URSection screen in URDevice1.AllSections.Where(s => s.IsScreen).ToList())
                 CompareScreens(screen, URDevice2.FindSectionBasedOnSectionID(screen.SectionID), isSelectDifferentSettings, ref numberOfDiffs, ref numberOfMismatches);
+            if (isSelectDifferentSettings)
+                _pairedScreens = null;
+            else if (_pairedScreens != null)
+            {
+                // the refresh after an import or undo keeps the two chosen screens compared with each other
+                numberOfDiffs = numberOfMismatches = 0;
+                ResetCompare(_pairedScreens.Item1.Settings.Concat(_pairedScreens.Item2.Settings));
+                CompareScreens(_pairedScreens.Item1, _pairedScreens.Item2, false, ref numberOfDiffs, ref numberOfMismatches);
+            }
             NumberOfDiffs = numberOfDiffs;
             NumberOfMismatches = numberOfMismatches;
 
@@ -352,12 +363,18 @@ namespace SoldaNia.ViewModel
         }
 
         /// <summary>
+        /// The target and source screens that CompareTwoScreens_BetweenGroupsOrDataset compared, until the devices are compared or loaded again
+        /// </summary>
+        Tuple<URSection, URSection> _pairedScreens = null;
+
+        /// <summary>
         /// Compares the two selected screens whatever their SectionIDs (setting groups, datasets)
         /// </summary>
         public void CompareTwoScreens_BetweenGroupsOrDataset()
         {
             if (Device1SelectedScreen == null || Device2SelectedScreen == null) return;
 
+            _pairedScreens = Tuple.Create(Device1SelectedScreen, Device2SelectedScreen);
             ResetCompare(Device1SelectedScreen.Settings.Concat(Device2SelectedScreen.Settings));
             uint numberOfDiffs = 0, numberOfMismatches = 0;
             CompareScreens(Device1SelectedScreen, Device2SelectedScreen, true, ref numberOfDiffs, ref numberOfMismatches);

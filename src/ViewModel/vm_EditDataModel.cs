@@ -231,7 +231,7 @@ namespace SoldaNia.ViewModel
                 return false;
 
             OnPropertyChanged("LogicalDeviceList");
-            OnPropertyChanged("SelectedNode");
+            OnPropertyChanged("SelectedTreeNode");
             OnPropertyChanged("DataTypeTemplate");
 
             return true;
@@ -245,15 +245,9 @@ namespace SoldaNia.ViewModel
             int count = LogicalDeviceList.Count + 1;
             string Inst = string.Format("LDevice {0}", count);
 
-            // Check duplicated inst name
-            foreach (SCL_LDevice logicalDevice in LogicalDeviceList)
-            {
-                if (logicalDevice.Inst == Inst)
-                {
-                    Inst += "1";
-                    break;
-                }
-            }
+            // Check duplicated inst name, again after each suffix
+            while (LogicalDeviceList.Cast<SCL_LDevice>().Any(logicalDevice => logicalDevice.Inst == Inst))
+                Inst += "1";
 
             SCL_LDevice newLogicalDevice = new SCL_LDevice();
             newLogicalDevice.Inst = Inst;
