@@ -202,6 +202,8 @@ namespace SoldaNia.Model
 
             if (isMarkImported && _isScreen && _hasImportedSettings && _node != null)
                 _node.SetAttribute(URConst.XMLNode_HasImportedSettings, "true");
+            else if (isMarkImported && _isScreen && _node != null)
+                _node.RemoveAttribute(URConst.XMLNode_HasImportedSettings);
         }
         #endregion
     }

@@ -261,6 +261,12 @@ namespace SoldaNia.Model
                 _node.SetAttribute(URConst.XMLNode_Setting_IsImportedValueValid, IsImportedValueValid ? "true" : "false");
                 _node.SetAttribute(URConst.XMLNode_Setting_OriginalValue, OriginalValue);
             }
+            else if (isMarkImported)
+            {
+                _node.RemoveAttribute(URConst.XMLNode_Setting_IsImported);
+                _node.RemoveAttribute(URConst.XMLNode_Setting_IsImportedValueValid);
+                _node.RemoveAttribute(URConst.XMLNode_Setting_OriginalValue);
+            }
         }
         #endregion
     }
