@@ -185,7 +185,7 @@ namespace SoldaNia.Model
 
         public static string GetLogicalDevicesSectionID(int versionNumber)
         {
-            if (versionNumber < SLD_IMAGE_WIDTH_810) return LogicalDevicesSection_ID_790; // V.7.90 and older
+            if (versionNumber < 800) return LogicalDevicesSection_ID_790; // V.7.90 and older
             else return LogicalDevicesSection_ID_800; // V.8.00 and newer
         }
 
