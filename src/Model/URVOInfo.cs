@@ -23,7 +23,7 @@ namespace SoldaNia.Model
         private int _entryBackground = 1;
         private bool _isSelected = false;
         private string _VOName = "VO1";
-        private bool _IsVORemoted = false;
+        private bool _isVORemoved = false;
         #endregion
         
         // Public properties
@@ -95,11 +95,11 @@ namespace SoldaNia.Model
         {
             get
             {
-                return _IsVORemoted;
+                return _isVORemoved;
             }
             set
             {
-                _IsVORemoted = value;
+                _isVORemoved = value;
             }
         }
         // static methods
