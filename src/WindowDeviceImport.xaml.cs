@@ -505,7 +505,6 @@ namespace SoldaNia
         private void dataGridErrorList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             SoldaNia.ViewModel.vm_DeviceImport vm = (SoldaNia.ViewModel.vm_DeviceImport)this.DataContext;
-            DataGridRow dgr = sender as DataGridRow;
             URError error = vm.SelectedError;
             if (vm.SelectedError == null) return;
 
@@ -1086,15 +1085,15 @@ namespace SoldaNia
             }
             else
             {
-                string fileName = string.Empty;
+                string htmlString = string.Empty;
                 Mouse.OverrideCursor = Cursors.Wait;
-                vm.CreateHtmlReport_ComparisonReport(ref fileName, ref returnMsg);
+                vm.CreateHtmlReport_ComparisonReport(ref htmlString, ref returnMsg);
                 Mouse.OverrideCursor = null;
 
                 Window_Report windowReport = new Window_Report();
                 windowReport.Owner = this;
                 windowReport.DefaultFileName = vm.URDevice1.DeviceName + StringResManager.GetResourceString("ComparisonReportFileSuffix");
-                windowReport.HtmlString = fileName;
+                windowReport.HtmlString = htmlString;
                 windowReport.ShowDialog();
             }
         }
@@ -1113,12 +1112,12 @@ namespace SoldaNia
             }
             else
             {
-                string fileName = string.Empty;
-                vm.CreateHtmlReport_TargetDeviceReport(ref fileName, ref returnMsg);
+                string htmlString = string.Empty;
+                vm.CreateHtmlReport_TargetDeviceReport(ref htmlString, ref returnMsg);
                 Window_Report windowReport = new Window_Report();
                 windowReport.Owner = this;
                 windowReport.DefaultFileName = vm.URDevice1.DeviceName + StringResManager.GetResourceString("TargetDeviceReportFileSuffix");
-                windowReport.HtmlString = fileName;
+                windowReport.HtmlString = htmlString;
                 windowReport.ShowDialog();
             }
         }
