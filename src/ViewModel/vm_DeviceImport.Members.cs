@@ -927,7 +927,7 @@ namespace SoldaNia.ViewModel
             List<(string Value, uint FlexValue, URSetting From)> entries = FlexEE_GetEntries()
                 .Where((entry, i) => !selected.Contains(Device1SelectedScreen.Settings[i])).ToList();
             while (entries.Count < Device1SelectedScreen.Settings.Count)
-                entries.Add(("END", URConst.FLEXLOGIC_END_OF_LIST, (URSetting)null));
+                entries.Add(("END", URConst.FLEXLOGIC_END_OF_LIST, null));
             FlexEE_ApplyEntries(entries);
         }
         #endregion
