@@ -115,15 +115,16 @@ namespace SoldaNia.Model
             }
 
 
-            // Data Type (none without DataTypeTemplates)
-            if (nodeDataTypeTemplates != null)
-                this.LoadDataTypeForLogicalDevice(nodeDataTypeTemplates);
-
             // Full
             SCL_Node nodeDataTypeTemplatesNode = new SCL_Node();
             nodeDataTypeTemplatesNode.NodeType = SCL_NodeType.DataTypeTemplates;
+
+            // Data Type (none without DataTypeTemplates)
             if (nodeDataTypeTemplates != null)
+            {
+                this.LoadDataTypeForLogicalDevice(nodeDataTypeTemplates);
                 this.LoadDataTypeTemplatesNode(nodeDataTypeTemplatesNode, nodeDataTypeTemplates, ref errorMsg);
+            }
 
 
             this._dataTypeTemplate = nodeDataTypeTemplatesNode;
