@@ -200,9 +200,11 @@ namespace SoldaNia.Model
             foreach (URSection section in _sections)
                 section.SaveToXmlNode(isMarkImported);
 
-            if (isMarkImported && _isScreen && _hasImportedSettings && _node != null)
+            if (!isMarkImported || !_isScreen || _node == null)
+                return;
+            if (_hasImportedSettings)
                 _node.SetAttribute(URConst.XMLNode_HasImportedSettings, "true");
-            else if (isMarkImported && _isScreen && _node != null)
+            else
                 _node.RemoveAttribute(URConst.XMLNode_HasImportedSettings);
         }
         #endregion
